@@ -641,7 +641,7 @@ namespace NorleRio
             try
             {
                 foreach (DataRow row in schema.Rows)
-                    result.Add(row["COLUMN_NAME"].ToString().ToLower(), row["DATA_TYPE"].ToString().ToLower());
+                    result.Add(row["COLUMN_NAME"].ToString().ToLower(), row["COLUMN_DATA_TYPE"].ToString().ToLower());
             }
             catch { }
             return result;

@@ -58,7 +58,7 @@ namespace NorleRio
                         try
                         {
                             int iLen = 0;
-                            if (dr.ifetch("CHARACTER_MAXIMUM_LENGTH", out iLen))
+                            if (dr.ifetch("CHARACTER_OCTET_LENGTH", out iLen))
                             {
                                 if (iLen > 0)
                                 {

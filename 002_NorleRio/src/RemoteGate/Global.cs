@@ -1,5 +1,14 @@
+using System.IO;
+
+using NorleRio;
+
 namespace RemoteGate
 {
+    public static class Global
+    {
+        public static MessLog messLog = new MessLog(Path.Combine(Path.GetDirectoryName(typeof(Global).Assembly.Location), "RemoteGate.log"));
+    }
+
     public class CardTypeItem
     {
         private string name;

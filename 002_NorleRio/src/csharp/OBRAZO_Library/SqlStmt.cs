@@ -428,7 +428,7 @@ namespace NorleRio
             }
             if (Remove)
                 fParent.RemoveStmt(this);
-            if (createdSqlConn)
+            if (createdSqlConn && Remove)
                 fParent.Close();
         }
 
