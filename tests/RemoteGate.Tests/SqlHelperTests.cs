@@ -51,7 +51,9 @@ namespace RemoteGate.Tests
             h.Change("name", "y");
 
             Assert.Equal("5, 2.5, 'y'", h.BuildValues());
-            Assert.Equal(new[] { "price", "name" }, h.Compare(Other("qty", "5")));
+            SqlHelper other = new SqlHelper();
+            other.Add("qty", "5", false);
+            Assert.Equal(new[] { "price", "name" }, h.Compare(other));
             Assert.Equal(7, h.DataSize());
 
             h.Remove("qty");
@@ -60,13 +62,6 @@ namespace RemoteGate.Tests
             h.Remove("name");
             Assert.True(h.Empty());
             Assert.False(h.AnyQuery());
-        }
-
-        static SqlHelper Other(string col, string value)
-        {
-            SqlHelper h = new SqlHelper();
-            h.Add(col, value, false);
-            return h;
         }
 
         [Fact]
