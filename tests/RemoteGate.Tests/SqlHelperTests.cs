@@ -122,9 +122,11 @@ namespace RemoteGate.Tests
             SqlHelper h = new SqlHelper("GADGET", stmt.Conn);
             h.Add("id", 1);
             h.Add("code", "ABCDEFGHIJKLMN");
+            h.Add("amount", 123456789.5);
+            h.Add("qty", "many");
 
             Assert.True(stmt.DoSQL(h.BuildInsert("INSERT INTO gadget")));
-            Assert.Equal("ABCDEFGHIJ", TestDb.Value("SELECT code FROM gadget"));
+            Assert.Equal("ABCDEFGHIJ|9999999.00|0", TestDb.Value("SELECT code || '|' || amount || '|' || qty FROM gadget"));
         }
 
         [Fact]

@@ -58,7 +58,7 @@ namespace NorleRio
                         try
                         {
                             int iLen = 0;
-                            if (dr.ifetch("CHARACTER_OCTET_LENGTH", out iLen))
+                            if (dr.ifetch("CHARACTER_OCTET_LENGTH", out iLen) && iLen > 0)
                             {
                                 if (iLen > 0)
                                 {
@@ -68,9 +68,9 @@ namespace NorleRio
                             }
                             else
                             {
-                                if (dr.fetch("DATA_TYPE") == "decimal")
+                                if (dr.fetch("COLUMN_DATA_TYPE") == "decimal")
                                     DecimalDict.Add(dr.sfetch("COLUMN_NAME").ToLower(), (dr.ifetch("NUMERIC_PRECISION") - dr.ifetch("NUMERIC_SCALE")));
-                                else if(dr.fetch("DATA_TYPE") == "int")
+                                else if(dr.fetch("COLUMN_DATA_TYPE") == "integer")
                                     DecimalDict.Add(dr.sfetch("COLUMN_NAME").ToLower(), -1);
                             }
                         }
