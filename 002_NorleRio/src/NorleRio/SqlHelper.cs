@@ -60,11 +60,8 @@ namespace NorleRio
                             int iLen = 0;
                             if (dr.ifetch("CHARACTER_OCTET_LENGTH", out iLen) && iLen > 0)
                             {
-                                if (iLen > 0)
-                                {
-                                    FieldList.Add(dr.sfetch("COLUMN_NAME").ToLower());
-                                    LengthList.Add(iLen);
-                                }
+                                FieldList.Add(dr.sfetch("COLUMN_NAME").ToLower());
+                                LengthList.Add(iLen);
                             }
                             else
                             {
