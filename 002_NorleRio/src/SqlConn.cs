@@ -63,6 +63,7 @@ namespace NorleRio
                 }
                 catch (Exception ex)
                 {
+                    LastError = ex.Message;
                     if (Mess != null) Mess.Flush("StartTransaction: " + ex.Message);
                 }
             }
@@ -79,7 +80,11 @@ namespace NorleRio
                 }
                 catch (Exception ex)
                 {
+                    LastError = ex.Message;
                     if (Mess != null) Mess.Flush("EndTransaction: " + ex.Message);
+                    try { trans.Rollback(); }
+                    catch { }
+                    trans.Dispose();
                 }
                 trans = null;
             }
@@ -210,9 +215,10 @@ namespace NorleRio
                         ConnectionData = GetConnectionString(configString);
                     }
 
+                    string literal = configString == string.Empty ? ConfigStr : configString;
                     if (ConnectionData == string.Empty)
-                        if (ConfigStr.ToLower().Contains("data source=") || ConfigStr.ToLower().Contains("database="))
-                            ConnectionData = ConfigStr;
+                        if (literal.ToLower().Contains("data source=") || literal.ToLower().Contains("database="))
+                            ConnectionData = literal;
 
                     ConnectionData = buildConnStr(ConnectionData);
                     connDb = new FbConnection(ConnectionData);
@@ -449,7 +455,10 @@ namespace NorleRio
                 }
                 tables = null;
             }
-            catch {}
+            catch (Exception ex)
+            {
+                LastError = ex.Message;
+            }
             return tableNames.ToArray ();
         }
 
@@ -628,6 +637,7 @@ namespace NorleRio
             }
             catch (Exception ex) 
             {
+                LastError = ex.Message;
                 if (Mess != null) Mess.Flush ("FieldList: " + ex.Message);
                 schema = new DataTable ();
             }

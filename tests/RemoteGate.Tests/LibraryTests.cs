@@ -34,14 +34,18 @@ namespace RemoteGate.Tests
         public void ExportCsvWritesHeaderAndRows()
         {
             string dir = NewFolder();
+            DataTable dt = Table();
+            dt.Rows.Add("washer, \"flat\"", 1, 0.25, "");
 
-            string name = Export.ExportCSV(Table(), dir);
+            string name = Export.ExportCSV(dt, dir);
 
             // the library joins its paths with Windows separators
             string file = dir + "\\\\" + name;
-            Assert.Equal(new[] { "name,qty,price,stamp", "bolt  ,4,0.5,10.12.2026 13:05", "nut,,,12-10-2026 13:05:09" }, File.ReadAllLines(file));
+            Assert.Equal(new[] { "name,qty,price,stamp", "bolt  ,4,0.5,10.12.2026 13:05", "nut,,,12-10-2026 13:05:09", "\"washer, \"\"flat\"\"\",1,0.25," },
+                File.ReadAllLines(file));
             File.Delete(file);
             Directory.Delete(dir);
+            Assert.Equal(string.Empty, Export.ExportCSV(dt, Path.Combine(dir, "missing")));
         }
 
         [Fact]
@@ -53,16 +57,29 @@ namespace RemoteGate.Tests
             File.WriteAllText(to, "old");
 
             string moved = myFile.Move(from, to, true);
-            string backup = myFile.BackUp(to);
+            string cwd = Directory.GetCurrentDirectory();
+            string backup, movedHere;
+            // bare file names stay in the working folder
+            Directory.SetCurrentDirectory(dir);
+            try
+            {
+                backup = myFile.BackUp("b.txt");
+                File.WriteAllText("c.txt", "c");
+                movedHere = myFile.Move("c.txt", "b.txt", true);
+            }
+            finally
+            {
+                Directory.SetCurrentDirectory(cwd);
+            }
 
-            Assert.EndsWith("b_1.txt", moved);
+            Assert.Equal(Path.Combine(dir, "b_1.txt"), moved);
             Assert.Equal("new", File.ReadAllText(moved));
             Assert.False(myFile.Exists(from));
             Assert.Equal("old", File.ReadAllText(to));
-            Assert.EndsWith("b_2.txt", backup);
-            Assert.Equal("old", File.ReadAllText(backup));
-            myFile.Delete(moved);
-            myFile.Delete(backup);
+            Assert.Equal("b_2.txt", backup);
+            Assert.Equal("old", File.ReadAllText(Path.Combine(dir, backup)));
+            Assert.Equal("b_3.txt", movedHere);
+            Assert.Equal("c", File.ReadAllText(Path.Combine(dir, movedHere)));
             Directory.Delete(dir, true);
         }
 
@@ -157,6 +174,14 @@ namespace RemoteGate.Tests
             // a 12-hour format, a value without AM/PM: read as 24 hours
             Assert.True(new myDataRow(dt.Rows[1]).dtfetch("stamp", "MM-dd-yyyy h:mm:ss tt", out dt2));
             Assert.Equal(new DateTime(2026, 12, 10, 13, 5, 9), dt2);
+            Assert.True(new myDataRow(dt.Rows[1]).dtfetch("stamp", "MM-dd-yyyy hh:mm:ss tt", out dt2));
+            Assert.Equal(new DateTime(2026, 12, 10, 13, 5, 9), dt2);
+            // a 24-hour format, a value with AM/PM: read as 12 hours
+            dt.Rows[1]["stamp"] = "12-10-2026 01:05:09 PM";
+            Assert.True(new myDataRow(dt.Rows[1]).dtfetch("stamp", "MM-dd-yyyy HH:mm:ss", out dt2));
+            Assert.Equal(new DateTime(2026, 12, 10, 13, 5, 9), dt2);
+            // a value that does not fit the format
+            Assert.False(new myDataRow(dt.Rows[0]).dtfetch("stamp", "yyyy-MM-dd HH:mm", out dt1));
         }
 
         [Fact]

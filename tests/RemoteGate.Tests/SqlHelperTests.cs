@@ -1,5 +1,7 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
+using System.Threading;
 
 using NorleRio;
 using Xunit;
@@ -31,10 +33,8 @@ namespace RemoteGate.Tests
             h.Add("id", new List<int> { 1, 2 });
             h.Add("name", new List<string> { "a", "b'c" }, true);
             h.Add("gone", (string)null);
-            h.Add("qty", 5);
-            h.Add("qty", 9);
-            h.SetCompare(3, ">");
-            h.SetCompare(4, "<");
+            h.SetCompare(h.Add("qty", 5), ">");
+            h.SetCompare(h.Add("qty", 9), "<");
 
             Assert.Equal("WHERE id in (1,2) and name in ('a','b''c') and gone is null and qty>5 and qty<9", h.BuildWhere("WHERE"));
         }
@@ -43,12 +43,22 @@ namespace RemoteGate.Tests
         public void ChangeRemoveAndAddAmountWorkOnTheAddedValues()
         {
             SqlHelper h = new SqlHelper();
-            h.Add("qty", 2);
-            h.AddAmount("qty", 3);
-            h.Add("price", 1.5);
-            h.AddAmount("price", 1.0);
-            h.Change("name", "x");
-            h.Change("name", "y");
+            CultureInfo culture = Thread.CurrentThread.CurrentCulture;
+            // a culture whose decimal separator is a comma: the SQL text keeps the point
+            Thread.CurrentThread.CurrentCulture = new CultureInfo("de-DE");
+            try
+            {
+                h.Add("qty", 2);
+                h.AddAmount("qty", 3);
+                h.Add("price", 1.5);
+                h.AddAmount("price", 1.0);
+                h.Change("name", "x");
+                h.Change("name", "y");
+            }
+            finally
+            {
+                Thread.CurrentThread.CurrentCulture = culture;
+            }
 
             Assert.Equal("5, 2.5, 'y'", h.BuildValues());
             SqlHelper other = new SqlHelper();
@@ -123,10 +133,18 @@ namespace RemoteGate.Tests
             h.Add("id", 1);
             h.Add("code", "ABCDEFGHIJKLMN");
             h.Add("amount", 123456789.5);
-            h.Add("qty", "many");
+            h.Add("qty", 12345678901L);
 
             Assert.True(stmt.DoSQL(h.BuildInsert("INSERT INTO gadget")));
             Assert.Equal("ABCDEFGHIJ|9999999.00|0", TestDb.Value("SELECT code || '|' || amount || '|' || qty FROM gadget"));
+
+            // bound values are not numbers to be cut: their names stay in the text
+            SqlHelper bound = new SqlHelper("GADGET", stmt.Conn);
+            bound.Add("id", 2);
+            stmt.Add(bound, "amount", "@new_amount", 5.5);
+            stmt.Add(bound, "qty", 7);
+            Assert.True(stmt.DoSQL(bound.BuildInsert("INSERT INTO gadget")));
+            Assert.Equal("5.50|7", TestDb.Value("SELECT amount || '|' || qty FROM gadget WHERE id = 2"));
         }
 
         [Fact]

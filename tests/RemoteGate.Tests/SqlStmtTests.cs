@@ -86,7 +86,18 @@ namespace RemoteGate.Tests
             Assert.Equal("0", TestDb.Value("SELECT auto_now FROM settings"));
             conn.EndTransaction();
             Assert.Equal("1", TestDb.Value("SELECT auto_now FROM settings"));
+
+            // a commit that fails (the unique index meets two cards of one type): rolled back and told
+            conn.StartTransaction();
+            inTrans.DoSQL("UPDATE settings SET auto_now = 0");
+            inTrans.DoSQL("CREATE UNIQUE INDEX ux_cards ON cards (type_id)");
+            conn.EndTransaction();
+            bool read = inTrans.DoSQL("SELECT auto_now FROM settings");
+            int autoNow = inTrans.ifetch("auto_now");
             conn.Close();
+            Assert.Contains("duplicate", conn.LastError);
+            Assert.True(read);
+            Assert.Equal(1, autoNow);
         }
 
         [Fact]

@@ -11,6 +11,7 @@ namespace NorleRio
             string extTable = System.IO.Path.GetTempFileName();
             if (!aPath.EndsWith("\\")) aPath = aPath + ("\\");
             string ExportFileName = System.IO.Path.GetFileNameWithoutExtension(extTable) + ".csv";
+            myFile.Delete(extTable);
             try
             {
                 if (myFile.Exists(aPath + "\\" + ExportFileName)) myFile.Delete(aPath + "\\" + ExportFileName);
@@ -23,7 +24,7 @@ namespace NorleRio
                         {
                             if (i > 0)
                                 line += (",");
-                            line += data.Columns[i].ColumnName;
+                            line += CsvField(data.Columns[i].ColumnName);
                         }
                         writer.WriteLine(line);
 
@@ -35,15 +36,27 @@ namespace NorleRio
                             {
                                 if (i > 0)
                                     line += (",");
-                                line += (row[i]);
+                                line += CsvField(row[i]);
                             }
                             writer.WriteLine(line);
                         }
                     }
                 }
             }
-            catch { }
+            catch
+            {
+                ExportFileName = string.Empty;
+            }
             return ExportFileName;
+        }
+
+        // a field holding a comma, a quote or a line break goes in quotes, its quotes doubled
+        private static string CsvField(object value)
+        {
+            string field = Convert.ToString(value);
+            if (field.IndexOfAny(new char[] { ',', '"', '\r', '\n' }) >= 0)
+                field = "\"" + field.Replace("\"", "\"\"") + "\"";
+            return field;
         }
     }
 }

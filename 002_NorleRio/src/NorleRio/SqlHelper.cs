@@ -1,5 +1,6 @@
 using System;
 using System.Data;
+using System.Globalization;
 using System.Text;
 using System.Collections.Generic;
 using System.Collections;
@@ -143,6 +144,8 @@ namespace NorleRio
                 ColumnList.RemoveAt(ndx);
                 ValueList.RemoveAt(ndx);
                 QuotedList.RemoveAt(ndx);
+                if (ndx < CompareList.Count)
+                    CompareList.RemoveAt(ndx);
             }
         }
 
@@ -169,7 +172,7 @@ namespace NorleRio
                 ColumnList.Add(CheckCols(colName.ToLower()));
                 ValueList.Add(CheckVals(strValue, colName));
                 QuotedList.Add(quotes);
-                ndx = ColumnList.Count;
+                ndx = ColumnList.Count - 1;
             }
             return (ndx);
         }
@@ -207,7 +210,7 @@ namespace NorleRio
             if (ndx == -1)
                 ndx = Add(colName, value);
             else
-                ValueList[ndx] = (Convert.ToDouble(ValueList[ndx]) + value).ToString();
+                ValueList[ndx] = (Convert.ToDouble(ValueList[ndx], CultureInfo.InvariantCulture) + value).ToString(CultureInfo.InvariantCulture);
             return (ndx);
         }
 
@@ -279,6 +282,7 @@ namespace NorleRio
                 else // check to see if we overflow Decimal types
                 {
                     int iPrecision = 0;
+                    double dValue;
                     if(DecimalDict.TryGetValue(colName.ToLower(), out iPrecision))
                     {
                         v = v.Trim();
@@ -288,12 +292,13 @@ namespace NorleRio
                             {
                                 var i = System.Convert.ToInt32(v);
                             }
-                            catch
+                            catch (OverflowException)
                             {
                                 sRet = "0";
                             }
+                            catch { }    // not a whole number: a bind name, an expression, a fraction
                         }
-                        else
+                        else if (double.TryParse(v, NumberStyles.Float, CultureInfo.InvariantCulture, out dValue))
                         {
                             int iElx = v.IndexOf('E');
                             if (iElx >= 0)
@@ -366,7 +371,7 @@ namespace NorleRio
 
         public int Add(string colName, double f)
         {
-            return (Add(colName, f.ToString(), false));
+            return (Add(colName, f.ToString(CultureInfo.InvariantCulture), false));
         }
 
         public int Add(string colName, Int64 i64)
@@ -558,7 +563,7 @@ namespace NorleRio
                 ColumnList.Add(CheckCols(colName.ToLower()));
                 ValueList.Add(items);
                 QuotedList.Add(quotes);
-                ndx = ColumnList.Count;
+                ndx = ColumnList.Count - 1;
             }
             return (ndx);
         }
@@ -610,7 +615,7 @@ namespace NorleRio
                 {
                     try
                     {
-                        ret = Add(colName, o.ToString(), false);
+                        ret = Add(colName, Convert.ToString(o, CultureInfo.InvariantCulture), false);
                     }
                     catch
                     {

@@ -66,7 +66,7 @@ namespace NorleRio
                 string FileNoExt = Path.GetFileNameWithoutExtension(tFilename);
                 while (Exists(tFilename))
                 {
-                    tFilename = Path.GetDirectoryName(tFilename) + "\\" + FileNoExt + "_" + (i++) + Path.GetExtension(tFilename);
+                    tFilename = Path.Combine(Path.GetDirectoryName(tFilename), FileNoExt + "_" + (i++) + Path.GetExtension(tFilename));
                 }
             }
 
@@ -78,6 +78,7 @@ namespace NorleRio
             }
             catch
             {
+                tFilename = string.Empty;
             }
 
             return tFilename;
@@ -94,13 +95,14 @@ namespace NorleRio
                     string FileNoExt = Path.GetFileNameWithoutExtension(tFilename);
                     while (Exists(tFilename))
                     {
-                        tFilename = Path.GetDirectoryName(tFilename) + "\\" + FileNoExt + "_" + (i++) + Path.GetExtension(tFilename);
+                        tFilename = Path.Combine(Path.GetDirectoryName(tFilename), FileNoExt + "_" + (i++) + Path.GetExtension(tFilename));
                     }
                     File.Copy(fFilename, tFilename);
                 }
             }
             catch
             {
+                tFilename = string.Empty;
             }
 
             return tFilename;

@@ -58,7 +58,7 @@ namespace NorleRio
                 }
                 catch (Exception err)
                 {
-                    string s = err.Message;
+                    LastError = err.Message;
                 }
             }
         }
@@ -74,7 +74,15 @@ namespace NorleRio
                 }
                 catch (Exception err)
                 {
-                    string s = err.Message;
+                    LastError = err.Message;
+                    try
+                    {
+                        trans.Rollback();
+                    }
+                    catch
+                    {
+                    }
+                    trans.Dispose();
                 }
                 trans = null;
             }
@@ -200,10 +208,11 @@ namespace NorleRio
                     }
                     else
                         ConnectionData = GetConnectionString(configString);
+                    string literal = configString == string.Empty ? ConfigStr : configString;
                     if (ConnectionData == string.Empty)
                     {
-                       if ( ConfigStr.ToLower().Contains("data source=") || ConfigStr.ToLower().Contains("database=") )
-                         ConnectionData = ConfigStr;
+                       if ( literal.ToLower().Contains("data source=") || literal.ToLower().Contains("database=") )
+                         ConnectionData = literal;
                     }
                     ConnectionData = buildConnStr(ConnectionData);
                     connDb = new System.Data.SqlClient.SqlConnection(ConnectionData);
@@ -432,8 +441,9 @@ namespace NorleRio
                 }
                 tb = null;
             }
-            catch
+            catch (Exception err)
             {
+                LastError = err.Message;
             }
             return result.ToArray();
         }
@@ -602,7 +612,7 @@ namespace NorleRio
             }
             catch (Exception err)
             {
-                string s = err.Message;
+                LastError = err.Message;
                 Result = new DataTable();
             }
             return Result;

@@ -97,7 +97,14 @@ namespace NorleRio
 
         public bool DoSQLFormat(string selectStr, params object[] args)
         {
-            return DoSQL(string.Format(selectStr, args));
+            // each argument is bound as a parameter @p0, @p1, ... in place of {0}, {1}, ...
+            object[] names = new object[args.Length];
+            for (int i = 0; i < args.Length; i++)
+            {
+                names[i] = "@p" + i;
+                Add(names[i], args[i]);
+            }
+            return DoSQL(string.Format(selectStr, names));
         }
 
         private SqlDataReader DoSql(string selectStr, bool select)
@@ -154,6 +161,7 @@ namespace NorleRio
             catch (Exception err)
             {
                 LastError = err.Message;
+                SQLParams.Clear();
                 rdrClose();
             }
             if (rdr != null)
@@ -356,6 +364,7 @@ namespace NorleRio
                     catch
                     {
                     }
+                    cmd.Dispose();
                     cmd = null;
                 }
                 if (!rdr.IsClosed)

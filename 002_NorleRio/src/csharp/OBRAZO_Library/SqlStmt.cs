@@ -169,6 +169,7 @@ namespace NorleRio
                     fParent.Mess.Flush(errhead + e.Message);
                 }
                 LastError = e.Message;
+                SQLParams.Clear();
                 rdrClose();
             }
 
@@ -337,6 +338,7 @@ namespace NorleRio
         public void rdrClose()
         {
             if (rdr != null) {
+                FbCommand rdrCmd = cmd;     // disposed once its reader is closed: closing commits the reader's implicit transaction
                 if (cmd != null) {
                     try { cmd.Cancel(); }
                     catch { }
@@ -349,6 +351,7 @@ namespace NorleRio
                     catch { }
                 }
                 rdr = null;
+                if (rdrCmd != null) rdrCmd.Dispose();
             }
             frdrFields.Clear();
         }

@@ -11,7 +11,7 @@ namespace NorleRio
         public myDataRow() {}
          public myDataRow(DataRow pdr) {dr = pdr; }
 
-        public DataRow DataRow { get { return dr; } set { dr = value;} }
+        public DataRow DataRow { get { return dr; } set { dr = value; fdrFields.Clear(); } }
 
         public bool ColumnExists(string field) {
             bool ret = false;
@@ -138,13 +138,13 @@ namespace NorleRio
                         sub = " tt";
                         if (!f.Contains(sub))
                             sub = "tt";
-                        f = f.Replace(sub, string.Empty).Replace("h:", "H:");               // remove tt
+                        f = f.Replace(sub, string.Empty).Replace("hh:", "HH:").Replace("h:", "H:");   // remove tt
                     }
                 }
                 else if (isAMorPM)                                                          // value has AM or PM
                 {
                     f += " tt";             // ..add it
-                    f = f.Replace("H:", "h:");   // convert "H:" to "h:"                    
+                    f = f.Replace("HH:", "hh:").Replace("H:", "h:");   // convert "H:" to "h:"
                 }                
 
                 int c_def = CountChars(":", f);
@@ -180,7 +180,7 @@ namespace NorleRio
                 string sDate = sfetch(dn);
                 fmt = FormatCheck(sDate, fmt);
                 dt = myConvert.StrToDate(sDate, fmt.TrimEnd(null));
-                ret = true;
+                ret = dt != DateTime.MinValue;
             }
             catch {
                 ret = false;
