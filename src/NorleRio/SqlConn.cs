@@ -446,12 +446,11 @@ namespace NorleRio
                         if (tname.Length > 0) tname += ".";
                     }
                     else tname = string.Empty ;
-                    string rn = "TABLE_NAME";  
                     bool isTable = true;
                     if (!view)
                         isTable = row.sfetch("TABLE_TYPE").ToLower() != "view"; // set to avoid views
                     if (isTable)
-                        tableNames.Add(tname + row.sfetch(rn));
+                        tableNames.Add(tname + row.sfetch("TABLE_NAME"));
                 }
                 tables = null;
             }

@@ -321,10 +321,9 @@ namespace NorleRio
                             }
                             else
                             {
-                                string ws = v;
                                 int idx = v.IndexOf('.');
                                 if (idx < 0)
-                                    idx = ws.Length;
+                                    idx = v.Length;
                                 if (idx > iPrecision)
                                     sRet = new string('9', iPrecision);
                             }
@@ -918,10 +917,7 @@ namespace NorleRio
             for (int i = 0; i < ColumnList.Count; i++)
             {
                 if (i != 0)
-                {
-                    string and = "and";
-                    Command.Append(" " + and + " ");
-                }
+                    Command.Append(" and ");
 
                 if (ValueList[i] is ArrayList)
                 {
@@ -948,7 +944,7 @@ namespace NorleRio
                 {
                     string compare;
                     if (i < CompareList.Count)
-                        compare = (string)CompareList[i];
+                        compare = CompareList[i];
                     else
                         compare = "=";
 

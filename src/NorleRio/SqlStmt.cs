@@ -519,11 +519,11 @@ namespace NorleRio
                         int i = p + 1;
                         while (i < select.Length)
                         {
-                            if (select[i] < (char)('A') && !(select[i] >= (char)('0') && select[i] <= (char)('9')))
+                            if (select[i] < 'A' && !(select[i] >= '0' && select[i] <= '9'))
                                 break;
-                            else if (select[i] > (char)('z'))
+                            else if (select[i] > 'z')
                                 break;
-                            else if (select[i] != '_' && !(select[i] <= (char)('Z') || select[i] >= (char)('a')))
+                            else if (select[i] != '_' && !(select[i] <= 'Z' || select[i] >= 'a'))
                                 break;
                             i++;
                         }

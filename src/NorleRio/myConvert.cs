@@ -94,7 +94,7 @@ namespace NorleRio {
                     int n;
                     if (!int.TryParse(o is char ? ((char)o).ToString() : (string)o, out n))
                         n = def;
-                    return (int)n;
+                    return n;
                 }
                 if (o is bool)
                     return ((bool)o ? 1 : 0);
@@ -102,9 +102,9 @@ namespace NorleRio {
                     return (int)(((DateTime)o).Ticks / TimeSpan.TicksPerMinute);
                 if (o is double)
                 {
-                    if ((double)o >= (double)int.MaxValue)
+                    if ((double)o >= int.MaxValue)
                         return int.MaxValue;
-                    else if ((double)o <= (double)int.MinValue)
+                    else if ((double)o <= int.MinValue)
                         return int.MinValue;
                 }
                 return Convert.ToInt32(o);
@@ -129,12 +129,12 @@ namespace NorleRio {
                     int i = 0;
                     foreach (char c in s) {
                         l *= 256;
-                        l += (long)c;
+                        l += c;
                         if (++i > 2)
                             break;
                     }
                     for (; i < 3; i++)
-                        l *= (long)256;
+                        l *= 256;
                     return l;
                 }
                 return def;
@@ -165,9 +165,9 @@ namespace NorleRio {
                 if (o is DateTime)
                     return (((DateTime)o).Ticks / TimeSpan.TicksPerMinute);
                 if (o is double) {
-                    if ((double)o >= (double)long.MaxValue)
+                    if ((double)o >= long.MaxValue)
                         return long.MaxValue;
-                    else if ((double)o <= (double)long.MinValue)
+                    else if ((double)o <= long.MinValue)
                         return long.MinValue;
                 }
                 return Convert.ToInt64(o);

@@ -43,7 +43,7 @@ namespace RemoteGate
             public ButtonCellElementOpen(DetailListViewVisualItem owner, ListViewDetailColumn column, EventHandler btnClick)
                 : base(owner, column)
             {
-                button.Click += new EventHandler(btnClick);
+                button.Click += btnClick;
             }
 
             protected override void CreateChildElements()
@@ -77,7 +77,7 @@ namespace RemoteGate
              public ButtonCellElementPerm(DetailListViewVisualItem owner, ListViewDetailColumn column, EventHandler btnClick)
                  : base(owner, column)
              {
-                 button.Click += new EventHandler(btnClick);
+                 button.Click += btnClick;
              }
 
              protected override void CreateChildElements()
