@@ -747,21 +747,21 @@ namespace NorleRio
                     string fieldList1 = "select ";
                     string fieldList2 = "select ";
 
-                    List<string> stationFields = new List<string>(conn.FieldList(tableName1));
-                    List<string> fermvatFields = new List<string>(conn.FieldList(tableName2));
+                    List<string> fields1 = new List<string>(conn.FieldList(tableName1));
+                    List<string> fields2 = new List<string>(conn.FieldList(tableName2));
 
-                    foreach (string f in stationFields)
+                    foreach (string f in fields1)
                     {
                         fieldList1 += f + ",";
-                        if (fermvatFields.Contains(f))
+                        if (fields2.Contains(f))
                         {
                             fieldList2 += f + ",";
-                            fermvatFields.Remove(f);
+                            fields2.Remove(f);
                         }
                         else
                             fieldList2 += "null,";
                     }
-                    foreach (string f in fermvatFields)
+                    foreach (string f in fields2)
                     {
                         fieldList2 += f + ",";
                         fieldList1 += "null as " + f + ",";

@@ -184,34 +184,34 @@ namespace RemoteGate
                     "dir_ection,gate_up,addr_ess,online_flag,perm_open,open_flag,loop.name as lname,loop.lastupdate FROM device LEFT JOIN loop on loop.id=device.loop_id");
                 while (more)
                 {
-                    List<String> jList = new List<String>();
+                    List<String> fields = new List<String>();
                     for (int i = 0; i < columns.GetLength(0); i++)
                     {
-                        String fLD = columns[i, 0];
-                        if (!fLD.Contains('*'))
+                        String field = columns[i, 0];
+                        if (!field.Contains('*'))
                         {
-                            fLD = sql_stmt.fetch(fLD);
+                            field = sql_stmt.fetch(field);
 
                             switch (columns[i, 0])
                             {
                                 case "dir_ection":
-                                    int ix = myConvert.ToInt(fLD) >= 0 && myConvert.ToInt(fLD) < gate_direction.Length ? myConvert.ToInt(fLD) : gate_direction.Length - 1;
-                                    fLD = gate_direction[ix];
+                                    int ix = myConvert.ToInt(field) >= 0 && myConvert.ToInt(field) < gate_direction.Length ? myConvert.ToInt(field) : gate_direction.Length - 1;
+                                    field = gate_direction[ix];
                                     break;
                                 case "online_flag":
                                 case "gate_up":
                                 case "perm_open":
-                                    fLD = myConvert.ToBoolean(fLD) ? "Yes" : "No";
+                                    field = myConvert.ToBoolean(field) ? "Yes" : "No";
                                     break;
                             }
                         }
-                        else fLD = String.Empty;
-                        jList.Add(fLD);
+                        else field = String.Empty;
+                        fields.Add(field);
                     }
 
 
-                    ListViewDataItem item1 = new ListViewDataItem("", jList.ToArray());
-                    rlvDevices.Items.Add(item1);
+                    ListViewDataItem item = new ListViewDataItem("", fields.ToArray());
+                    rlvDevices.Items.Add(item);
                     more = sql_stmt.dbSkip();
 
                 }
@@ -303,12 +303,12 @@ namespace RemoteGate
                 try
                 {
                     sql_stmt.DoSQLFormat("select perm_open FROM device where id = {0}", nID);
-                    String CurVal; int UpdVal;
+                    String action; int UpdVal;
 
-                    if (sql_stmt.tfetch("perm_open")) { CurVal = "Disable"; UpdVal = 0; }
-                    else { CurVal = "Enable"; UpdVal = 1; }
+                    if (sql_stmt.tfetch("perm_open")) { action = "Disable"; UpdVal = 0; }
+                    else { action = "Enable"; UpdVal = 1; }
 
-                    if (MessageBox.Show(string.Format("{1} permanent open device '{0}'?", itm["dname"], CurVal), "Permanent Open", MessageBoxButtons.OKCancel) == DialogResult.OK)
+                    if (MessageBox.Show(string.Format("{1} permanent open device '{0}'?", itm["dname"], action), "Permanent Open", MessageBoxButtons.OKCancel) == DialogResult.OK)
                     if (sql_stmt.DoSQLFormat("update device set perm_open = {1} where id={0}", nID,UpdVal))
                     Global.messLog.Flush("Perm {0} {1}", itm["dname"], UpdVal == 1 ? "Enabled" : "Disabled");
 

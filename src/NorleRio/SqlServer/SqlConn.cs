@@ -171,19 +171,19 @@ namespace NorleRio
         public static string buildConnStr(string cString)
         {
             string Result = cString.Trim();
-            Dictionary<string, string> setL = LoadSettings();
-            if (setL.Count > 0 && setL.ContainsKey(SqlConn.USER_PASS_APP_KEY))
+            Dictionary<string, string> settings = LoadSettings();
+            if (settings.Count > 0 && settings.ContainsKey(SqlConn.USER_PASS_APP_KEY))
             {
-                String[] upAppKeys = setL[SqlConn.USER_PASS_APP_KEY].Split(new char[] { ';' });
-                if (upAppKeys.Length > 1 && setL.ContainsKey(SqlConn.USER_APP_KEY) && setL.ContainsKey(SqlConn.PASS_APP_KEY))
+                String[] upAppKeys = settings[SqlConn.USER_PASS_APP_KEY].Split(new char[] { ';' });
+                if (upAppKeys.Length > 1 && settings.ContainsKey(SqlConn.USER_APP_KEY) && settings.ContainsKey(SqlConn.PASS_APP_KEY))
                 {
                     String upConn = string.Empty;
-                    String[] x = upAppKeys[0].Split(new char[] { '=' });
-                    if (x.Length > 0)
+                    String[] pair = upAppKeys[0].Split(new char[] { '=' });
+                    if (pair.Length > 0)
                     {
-                       upConn = x[0] + "=" + setL[SqlConn.USER_APP_KEY];
-                       x = upAppKeys[1].Split(new char[] { '=' });
-                       upConn += ";" + x[0] + "=" + myEncoder.Decrypt(setL[SqlConn.PASS_APP_KEY]);
+                       upConn = pair[0] + "=" + settings[SqlConn.USER_APP_KEY];
+                       pair = upAppKeys[1].Split(new char[] { '=' });
+                       upConn += ";" + pair[0] + "=" + myEncoder.Decrypt(settings[SqlConn.PASS_APP_KEY]);
                     }
                     if (!Result.EndsWith(";"))
                     {
@@ -296,28 +296,28 @@ namespace NorleRio
             {
                 List<string> restrictionNames = new List<string>(fRestrictionNames);
                 List<string> collectionNames = new List<string>(fCollectionNames);
-                List<string> defestrictionNames = new List<string>(fDetailRestrictionNames);
-                List<string> defcollectionNames = new List<string>(fDetailCollectionNames);
+                List<string> detailRestrictionNames = new List<string>(fDetailRestrictionNames);
+                List<string> detailCollectionNames = new List<string>(fDetailCollectionNames);
                 foreach (DataRow rl in rests.Rows)
                 {
                     string cName = rl.fetch("CollectionName").ToLower();
-                    List<string> stls;
-                    List<string> rstls;
-                    for (int align = 0; align < 2; align++)
+                    List<string> collections;
+                    List<string> restrictions;
+                    for (int pass = 0; pass < 2; pass++)
                     {
-                        if (align == 0 )
+                        if (pass == 0 )
                         {
-                            stls = collectionNames;
-                            rstls = restrictionNames;
+                            collections = collectionNames;
+                            restrictions = restrictionNames;
                         } else
                         {
-                            stls = defcollectionNames;
-                            rstls = defestrictionNames;
+                            collections = detailCollectionNames;
+                            restrictions = detailRestrictionNames;
                         }
-                        if (stls.Contains(cName))
+                        if (collections.Contains(cName))
                         {
                             string rName = rl.fetch("RestrictionName").ToLower();
-                            if (!rstls.Contains(rName))
+                            if (!restrictions.Contains(rName))
                                 break;
 
                             int ci = SchemaGet.FindIndex(ByName(cName));
@@ -397,8 +397,7 @@ namespace NorleRio
 
         public bool tableExists(string tableName)
         {
-            String[] allL = GetTableNames();
-            return allL.Contains( tableName, StringComparer.OrdinalIgnoreCase );
+            return GetTableNames().Contains( tableName, StringComparer.OrdinalIgnoreCase );
         }
 
         public string[] GetTableNames(bool view, string owner, bool all)
